@@ -15,7 +15,7 @@ namespace DocumentConversion.Common.Service
 
 		public DocumentConversionServiceClient(SPSite site)
 		{
-			serviceUrl = site.Url.TrimEnd('/') + "/_vti_bin/DocumentConversion/Convert";
+			serviceUrl = site.Url + "/_vti_bin/DocumentConversion/Convert";
 		}
 
 		public ConvertResponse Convert(ConvertRequestHeader request)
