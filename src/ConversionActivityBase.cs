@@ -88,8 +88,8 @@ namespace DocumentConversion.Activities
 			// When a user token is given, the site is opened as that user. Otherwise it falls back
 			// to a site opened without a token.
 			var site = userToken.
-				With(x => new SPSite(libraryUrl, x)).
-				ValOrDefault(new SPSite(libraryUrl));
+				With(x => new SPSite(libraryUrl, x)) ??
+				new SPSite(libraryUrl);
 
 			var web = site.OpenWeb();
 			site.Use(web, (s, w) =>
