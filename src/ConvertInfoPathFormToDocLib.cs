@@ -118,7 +118,7 @@ namespace DocumentConversion.Activities
 						LocalPath = formDataUri.LocalPath,
 						Url = formDataUri.AbsoluteUri
 					},
-					OutputFormat = (Common.OutputFormat)OutputFormat,
+					OutputFormat = outputFormat,
 					Settings = new Dictionary<string, string> {{"ExportViewName", viewName}}
 				};
 				var response = client.Convert(request);
