@@ -94,16 +94,16 @@ namespace DocumentConversion.Activities
 			var web = site.OpenWeb();
 			site.Use(web, (s, w) =>
 			{
-				var dlSettings = w.GetFolder(libraryUrl);
+				var docLibFolder = w.GetFolder(libraryUrl);
 
-				if (dlSettings == null || !dlSettings.Exists)
+				if (docLibFolder == null || !docLibFolder.Exists)
 					throw new Exception("Could not open document library: {0}".F(libraryUrl));
 
 				// TrimEnd prevents a double slash. For example, "/sites/a/Docs/" and "Form1.pdf"
 				// give "/sites/a/Docs/Form1.pdf", which is then made absolute.
-				var docLibUrl = site.MakeFullUrl("{0}/{1}".F(dlSettings.ServerRelativeUrl.TrimEnd('/'), documentName));
+				var docLibUrl = site.MakeFullUrl("{0}/{1}".F(docLibFolder.ServerRelativeUrl.TrimEnd('/'), documentName));
 
-				dlSettings.Files.Add(docLibUrl, documentStream, overwrite);
+				docLibFolder.Files.Add(docLibUrl, documentStream, overwrite);
 				LogComment("File saved to: {0}".F(docLibUrl));
 				return docLibUrl;
 			});

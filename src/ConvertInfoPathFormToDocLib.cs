@@ -155,9 +155,9 @@ namespace DocumentConversion.Activities
             {
                 using (SPWeb web = site.OpenWeb())
                 {
-                    SPFolder dlSettings = web.GetFolder(DocLibUrl);
+                    SPFolder docLibFolder = web.GetFolder(DocLibUrl);
 
-                    if (dlSettings == null || !dlSettings.Exists)
+                    if (docLibFolder == null || !docLibFolder.Exists)
                         throw new Exception("Could not open document library: {0}".F(DocLibUrl));
                 }
             }
