@@ -101,11 +101,11 @@ namespace DocumentConversion.Activities
 
 				// TrimEnd prevents a double slash. For example, "/sites/a/Docs/" and "Form1.pdf"
 				// give "/sites/a/Docs/Form1.pdf", which is then made absolute.
-				var docLibUrl = site.MakeFullUrl("{0}/{1}".F(docLibFolder.ServerRelativeUrl.TrimEnd('/'), documentName));
+				var fileUrl = site.MakeFullUrl("{0}/{1}".F(docLibFolder.ServerRelativeUrl.TrimEnd('/'), documentName));
 
-				docLibFolder.Files.Add(docLibUrl, documentStream, overwrite);
-				LogComment("File saved to: {0}".F(docLibUrl));
-				return docLibUrl;
+				docLibFolder.Files.Add(fileUrl, documentStream, overwrite);
+				LogComment("File saved to: {0}".F(fileUrl));
+				return fileUrl;
 			});
 		}
 
